@@ -1,0 +1,20 @@
+using System;
+using System.Windows.Forms;
+
+namespace Updater
+{
+	static class Program
+	{
+		/// <summary>
+		/// Windows Forms needs a single-threaded apartment.
+		/// </summary>
+		[STAThread]
+		static void Main()
+		{
+			Application.EnableVisualStyles();
+			// Must run before any window is created.
+			Application.SetCompatibleTextRenderingDefault(false);
+			Application.Run(new Updater());
+		}
+	}
+}
