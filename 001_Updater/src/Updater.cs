@@ -76,6 +76,8 @@ namespace Updater
 		static PGCmd()
 		{
 			var ppath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + pgdir;
+			// Without that folder, psql and pg_dump are taken from the PATH.
+			if(!Directory.Exists(ppath)) { ppath = ""; psql = "psql"; pgdump = "pg_dump"; }
 			psql = ppath + psql;
 			pgdump = ppath + pgdump;
 			

@@ -59,10 +59,12 @@ namespace Installer
             }
             catch (NpgsqlException nex)
             {
+                // Only a server error carries a SQLSTATE; a refused connection has none.
+                string code = nex is PostgresException ? ((PostgresException)nex).SqlState : "";
                 // SQLSTATE class 28 is invalid authorization, such as a bad login or password.
-                if (nex.Code.StartsWith("28"))
+                if (code.StartsWith("28"))
                     Console.WriteLine("\nBłędny login lub hasło!");
-                else if (nex.Code.Length == 0)
+                else if (code.Length == 0)
                     Console.WriteLine("\nServer nie odpowiada");
                 else
                     Console.WriteLine(" Error: {0}", nex.Message);

@@ -77,6 +77,7 @@ namespace ElvoZo.View.ProductionData {
                 // the fields are not read on this path.
                 if (!dr.HasRows) {
                     if (day.HasValue) {
+                        dr.Close();
                         cmd = Server.Command("INSERT INTO tdb.\"ProductionData\" (prodday, start_time, end_time, period, target) " +
                                              "SELECT :day::date, start_time, end_time, period, target FROM tdb.\"ProductionData\" " +
                                              "WHERE prodday IS NULL;");
@@ -85,8 +86,8 @@ namespace ElvoZo.View.ProductionData {
                     } else return false;
                 }
                 dr.Read();
-                PeriodStart = (DateTime)dr["start_time"];
-                PeriodEnd = (DateTime)dr["end_time"];
+                PeriodStart = new DateTime(1, 1, 1) + (TimeSpan)dr["start_time"];
+                PeriodEnd = new DateTime(1, 1, 1) + (TimeSpan)dr["end_time"];
                 PeriodLength = (TimeSpan)dr["period"];
 
                 DateTime tmr = PeriodStart;
@@ -236,8 +237,8 @@ namespace ElvoZo.View.ProductionData {
                 int i = cmd.ExecuteNonQuery();
                 if (i > 0) {
                     PeriodStart = first;
-                    // PeriodEnd keeps tmr, one period after the stored end_time.
-                    PeriodEnd = tmr;
+                    // PeriodEnd keeps the stored end_time, one period before tmr.
+                    PeriodEnd = tmr - PeriodLength;
                     Session.Curr.Action("Załadowano Cele Produkcyjne");
                     return true;
                 }

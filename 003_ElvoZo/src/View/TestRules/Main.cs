@@ -160,16 +160,24 @@ namespace ElvoZo.View.TestRules
 			if (dgv.Rows.Count == 0)
 				return;
 				
-			// The event is not cancelled on failure, so the grid row still goes away even when the
-			// database delete fails.
+			// The event is cancelled on failure, so the grid row stays while the rule stays in the
+			// database.
 			if (remove(e.Row))
 				Session.Curr.Action("Pomyślnie skasowano Regułe Testów {0}", e.Row.Cells[1].Value);
 			else {
+				e.Cancel = true;
 				MessageBox.Show("Podczas usuwania Reguły Testów wystąpił nieznany błąd.\n"+
 				                "Spróbuj ponownie za kilka minut lub skontaktuj się z Administratorem.",
 				                "Nieznany błąd usuwania Reguły Testów",
 				                MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
+		}
+		
+		// Mono's grid never raises UserDeletingRow, so the Delete key goes through Usuń.
+		void dgv_KeyDown(object sender, KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Delete)
+				bdelete_Click(sender, e);
 		}
 		
 		void bdelete_Click(object sender, EventArgs e)
@@ -180,8 +188,9 @@ namespace ElvoZo.View.TestRules
 			if (dgv.SelectedRows.Count == 1) {
 				DataGridViewRowCancelEventArgs a = new DataGridViewRowCancelEventArgs(dgv.SelectedRows[0]);
 				dgv_UserDeletingRow(sender, a);
+				// The row goes from the bound table; Mono's Rows.RemoveAt leaves the table as it was.
 				if (!a.Cancel)
-					dgv.Rows.RemoveAt(a.Row.Index);
+					dt.Rows.Remove(((DataRowView) a.Row.DataBoundItem).Row);
 			}
 			else if (dgv.SelectedRows.Count > 0) {
 				int selected = dgv.SelectedRows.Count;
@@ -189,7 +198,7 @@ namespace ElvoZo.View.TestRules
 				// stay visible and show up in the n/m count.
 				foreach (DataGridViewRow row in dgv.SelectedRows) {
 					if (remove(row)) {
-						dgv.Rows.RemoveAt(row.Index);
+						dt.Rows.Remove(((DataRowView) row.DataBoundItem).Row);
 						++deleted;
 					}
 				}
@@ -297,6 +306,7 @@ namespace ElvoZo.View.TestRules
 			// dgv
 			// 
 			dataGridViewCellStyle1.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F);
+			this.dgv.AllowUserToDeleteRows = false;
 			this.dgv.AlternatingRowsDefaultCellStyle = dataGridViewCellStyle1;
 			this.dgv.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.Fill;
 			dataGridViewCellStyle2.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
@@ -330,6 +340,7 @@ namespace ElvoZo.View.TestRules
 			this.dgv.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(this.dgv_CellValidating);
 			this.dgv.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgv_CellValueChanged);
 			this.dgv.UserDeletingRow += new System.Windows.Forms.DataGridViewRowCancelEventHandler(this.dgv_UserDeletingRow);
+			this.dgv.KeyDown += new System.Windows.Forms.KeyEventHandler(this.dgv_KeyDown);
 			// 
 			// cid
 			// 
