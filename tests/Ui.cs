@@ -25,7 +25,11 @@ static class Ui {
         Exception error = null;
         var done = new ManualResetEventSlim();
         work.Add(() => {
-            try { body(); } catch (Exception e) { error = e; } finally { done.Set(); }
+            try {
+                // A dialog that the test doesn't answer is closed after a while and fails it.
+                var unexpected = Answer(2000, body, DialogResult.Cancel);
+                if (unexpected.Count > 0) throw new Exception("Unexpected dialogs: " + string.Join(", ", unexpected));
+            } catch (Exception e) { error = e; } finally { done.Set(); }
         });
         done.Wait();
         if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
@@ -36,14 +40,21 @@ static class Ui {
     /// the rest, OK without any); returns their captions and texts, "caption|text".
     /// </summary>
     public static List<string> Answer(Action action, params DialogResult[] answers) {
+        return Answer(50, action, answers);
+    }
+
+    static List<string> Answer(int interval, Action action, params DialogResult[] answers) {
         var captions = new List<string>();
-        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        var timer = new System.Windows.Forms.Timer { Interval = interval };
         timer.Tick += (s, e) => {
             foreach (Form f in Application.OpenForms) {
                 if (f.Modal && f.Visible && f.DialogResult == DialogResult.None) {
                     var text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     captions.Add(f.Text + "|" + (text == null ? "" : text.GetValue(f)));
-                    f.DialogResult = answers.Length == 0 ? DialogResult.OK : answers[Math.Min(captions.Count, answers.Length) - 1];
+                    var answer = answers.Length == 0 ? DialogResult.OK : answers[Math.Min(captions.Count, answers.Length) - 1];
+                    // A file dialog takes its OK through its own button.
+                    if (text == null && answer == DialogResult.OK) ((Button)f.AcceptButton).PerformClick();
+                    else f.DialogResult = answer;
                     break;
                 }
             }
