@@ -101,11 +101,16 @@ public class ElvoZoTests {
             dgv.CancelEdit();
             Assert.Equal(0, Count("pattern = 'QA('"));
 
-            int second = Add(view, "^QB");
             dgv.ClearSelection();
-            dgv.Rows[row].Selected = dgv.Rows[second].Selected = true;
+            dgv.Rows[row].Selected = true;
+            Ui.Call(view, "dgv_KeyDown", dgv, new KeyEventArgs(Keys.Delete));
+            Assert.Equal(0, Count("pattern = '^QA'"));
+            int second = Add(view, "^QB"), third = Add(view, "^QE");
+            dgv.ClearSelection();
+            dgv.Rows[second].Selected = dgv.Rows[third].Selected = true;
             Ui.Call(view, "bdelete_Click", null, EventArgs.Empty);
-            Assert.Equal(0, Count("pattern IN ('^QA', '^QB')"));
+            Assert.Equal(0, Count("pattern IN ('^QB', '^QE')"));
+            Assert.DoesNotContain(dgv.Rows.Cast<DataGridViewRow>(), r => "^QB".Equals(r.Cells[1].Value));
         });
     }
 

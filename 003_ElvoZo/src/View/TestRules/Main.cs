@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 
@@ -196,7 +197,8 @@ namespace ElvoZo.View.TestRules
 				int selected = dgv.SelectedRows.Count;
 				// Each row is removed from the grid only when its delete succeeded; failed rows
 				// stay visible and show up in the n/m count.
-				foreach (DataGridViewRow row in dgv.SelectedRows) {
+				// From the last row up, as Mono's grid finds a row's data by its index.
+				foreach (DataGridViewRow row in dgv.SelectedRows.Cast<DataGridViewRow>().OrderByDescending(r => r.Index)) {
 					if (remove(row)) {
 						dt.Rows.Remove(((DataRowView) row.DataBoundItem).Row);
 						++deleted;
