@@ -37,7 +37,6 @@ namespace ElvoZo.View.ProductionData {
 
         private void Main_Load(object sender, EventArgs e) {
             Server.Connect();
-            dtday.Value = DateTime.Today;
             Helper.Load(DateTime.Today);
             ShowTotal();
             tupdate.Interval = (int)Helper.UpdatePeriod.TotalMilliseconds;
