@@ -17,21 +17,24 @@ public class ElvoZoTests {
         return (long)Server.Command("SELECT count(*) FROM tdb.\"TestRules\" WHERE " + where + ";").ExecuteScalar();
     }
 
-    /// <summary>
-    /// A rule stored before the view first lists the rules (Mono's grid adds no row to an empty list).
-    /// </summary>
+    /// <summary>A rule stored before the view first lists the rules.</summary>
     static ElvoZoTests() {
         Server.Command("INSERT INTO tdb.\"TestRules\" (pattern, description) VALUES ('^QL', 'Pompy QL');").ExecuteNonQuery();
     }
 
-    /// <summary>A pattern typed into a new row; returns the row's index.</summary>
+    /// <summary>Text typed into a cell, which is then left, as a user does.</summary>
+    static void Type(DataGridView dgv, int column, int row, string text) {
+        dgv.CurrentCell = dgv[column, row];
+        dgv.BeginEdit(true);
+        dgv.EditingControl.Text = text;
+        dgv.EndEdit();
+    }
+
+    /// <summary>A pattern typed into the grid's last row; returns the row's index.</summary>
     static int Add(Rules view, string pattern) {
-        var dt = Ui.Field<DataTable>(view, "dt");
         var dgv = Ui.Field<DataGridView>(view, "dgv");
-        var added = dt.NewRow();
-        dt.Rows.Add(added);
-        int row = dgv.Rows.Cast<DataGridViewRow>().Single(r => r.DataBoundItem is DataRowView && ((DataRowView)r.DataBoundItem).Row == added).Index;
-        dgv[1, row].Value = pattern;
+        int row = dgv.Rows.Count - 1;
+        Type(dgv, 1, row, pattern);
         return row;
     }
 
@@ -81,7 +84,7 @@ public class ElvoZoTests {
     }
 
     [Fact]
-    public void Rules_ListsStoresEditsRefusesAndDeletes() {
+    public void Rules_ListsAddsEditsRefusesAndDeletes_AndKeepTheEmptyRow() {
         Ui.Run(() => {
             var view = Ui.Open<Rules>("mtestrules");
             var dgv = Ui.Field<DataGridView>(view, "dgv");
@@ -89,10 +92,12 @@ public class ElvoZoTests {
             Assert.Contains("^QL", listed.Select(r => r.Cells[1].Value));
             Assert.All(listed, r => Assert.True((int)r.Cells[0].Value > 100));
             int row = Add(view, "^QA");
-            var id = Convert.ToInt32(dgv[0, row].Value);
-            Assert.True(id > 100);
-            dgv[2, row].Value = "Pompy QA";
-            Assert.Equal(1, Count("id = " + id + " AND pattern = '^QA' AND description = 'Pompy QA'"));
+            Type(dgv, 2, row, "Pompy QA");
+            int second = Add(view, "^QB");
+            Type(dgv, 2, second, "Pompy QB");
+            Assert.Equal(1, Count("id = " + dgv[0, row].Value + " AND pattern = '^QA' AND description = 'Pompy QA'"));
+            Assert.Equal(1, Count("id = " + dgv[0, second].Value + " AND pattern = '^QB' AND description = 'Pompy QB'"));
+            Assert.Equal(second + 2, dgv.Rows.Count);
 
             dgv.CurrentCell = dgv[1, row];
             dgv.BeginEdit(true);
@@ -102,15 +107,20 @@ public class ElvoZoTests {
             Assert.Equal(0, Count("pattern = 'QA('"));
 
             dgv.ClearSelection();
+            dgv.Rows[dgv.Rows.Count - 1].Selected = true;
+            Ui.Call(view, "dgv_KeyDown", dgv, new KeyEventArgs(Keys.Delete));
+            Assert.Equal(second + 2, dgv.Rows.Count);
+            dgv.ClearSelection();
             dgv.Rows[row].Selected = true;
             Ui.Call(view, "dgv_KeyDown", dgv, new KeyEventArgs(Keys.Delete));
             Assert.Equal(0, Count("pattern = '^QA'"));
-            int second = Add(view, "^QB"), third = Add(view, "^QE");
+            int third = Add(view, "^QE");
             dgv.ClearSelection();
-            dgv.Rows[second].Selected = dgv.Rows[third].Selected = true;
+            dgv.Rows[third - 1].Selected = dgv.Rows[third].Selected = dgv.Rows[third + 1].Selected = true;
             Ui.Call(view, "bdelete_Click", null, EventArgs.Empty);
             Assert.Equal(0, Count("pattern IN ('^QB', '^QE')"));
             Assert.DoesNotContain(dgv.Rows.Cast<DataGridViewRow>(), r => "^QB".Equals(r.Cells[1].Value));
+            Assert.Equal(third, dgv.Rows.Count);
         });
     }
 
@@ -128,24 +138,34 @@ public class ElvoZoTests {
     }
 
     [Fact]
-    public void Testuj_TellsWhichRuleMatches() {
+    public void Testuj_TellsWhichRuleMatches_AsTheRulesAreStored() {
         Ui.Run(() => {
             var view = Ui.Open<Rules>("mtestrules");
             var dgv = Ui.Field<DataGridView>(view, "dgv");
-            int row = Add(view, "^QD");
-            dgv[2, row].Value = "Pompy QD";
             Func<string, string> test = product => {
                 Ui.Field<TextBox>(view, "tproduct").Text = product;
                 return Ui.Answer(() => Ui.Call(view, "btest_Click", null, EventArgs.Empty)).Single();
             };
+            int row = Add(view, "^QD");
+            dgv.ClearSelection();
+            dgv.Rows[row].Selected = true;
+            Assert.Contains("Do frazy \"QD 100\" pasuje reguła \"\"", test("QD 100"));
+            Type(dgv, 2, row, "Pompy QD");
             dgv.ClearSelection();
             dgv.Rows[row].Selected = true;
             Assert.Contains("Do frazy \"QD 100\" pasuje reguła \"Pompy QD\"", test("QD 100"));
             Assert.Contains("Nie znaleziono reguły pasującej do frazy \"CTM 25\"", test("CTM 25"));
             Ui.Field<CheckBox>(view, "cselected").Checked = false;
             Assert.Contains("pasuje reguła \"Pompy odśrodkowe\" (wbudowana)", test("CTM 25"));
-            Assert.Matches("pasuje reguła \"[^\"]*\"$", test("QD 100"));
-            Assert.Contains("Nie znaleziono", test("XX"));
+            Assert.Contains("pasuje reguła \"Pompy QD\"", test("QD 100"));
+            Type(dgv, 1, row, "^QF");
+            Assert.Contains("Nie znaleziono", test("QD 100"));
+            Assert.Contains("pasuje reguła \"Pompy QD\"", test("QF 1"));
+            dgv.ClearSelection();
+            dgv.Rows[row].Selected = true;
+            Ui.Call(view, "bdelete_Click", null, EventArgs.Empty);
+            Assert.Contains("Nie znaleziono", test("QF 1"));
+            Ui.Field<CheckBox>(view, "cselected").Checked = true;
         });
     }
 

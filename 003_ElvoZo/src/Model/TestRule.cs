@@ -54,6 +54,14 @@ namespace ElvoZo.Model
 		}
 
 		/// <summary>
+		/// The rules are read again on next use, as an edit or a delete has changed them.
+		/// </summary>
+		public static void Reload ()
+		{
+			rules = null;
+		}
+
+		/// <summary>
 		/// The first rule whose pattern matches the product, or null; a pattern that doesn't compile
 		/// is passed over.
 		/// </summary>

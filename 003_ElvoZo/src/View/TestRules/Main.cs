@@ -48,6 +48,9 @@ namespace ElvoZo.View.TestRules
 			// btest_Click labels a matched rule with id below 100 as built-in.
 			da = Server.DataAdapter("SELECT id, pattern, description FROM tdb.\"TestRules\" WHERE id > 100 ORDER BY id;");
 			da.Fill(dt);
+			// An empty row in the table takes a new rule, as Mono's grid loses what is typed into
+			// its own new row.
+			dt.Rows.Add();
 			dgv.DataSource = dt;
 		}
 
@@ -101,6 +104,7 @@ namespace ElvoZo.View.TestRules
 					// fails past int range.
 					if (id != null && ((long) id) > 0) {
 						dgv[0, e.RowIndex].Value = id;  // we modify row in grid viev, it'll be readen again from db on refresh
+						dt.Rows.Add();
 						Session.Curr.Action("Dodano nową Regułę Testów");
 						// Keeps the in-memory rule list in step, so Find in btest_Click sees the
 						// new rule without a reload.
@@ -126,6 +130,7 @@ namespace ElvoZo.View.TestRules
 					
 					if (cmd.ExecuteNonQuery() > 0)
 						Session.Curr.Action("Zapisano zmiany w Regule Testów {0}", dgv[2, e.RowIndex].Value);
+					ElvoZo.Model.TestRule.Reload();
 				}
 				catch (Exception exc) {
 					Server.Log("Błąd modyfikacji Reguły Testów #{0} - {1}", id, exc.Message);
@@ -184,21 +189,25 @@ namespace ElvoZo.View.TestRules
 		void bdelete_Click(object sender, EventArgs e)
 		{
 			int deleted = 0;
+			// The empty row that takes a new rule stays, as the grid's own new row does. From the
+			// last row up, as Mono's grid finds a row's data by its index.
+			DataGridViewRow[] rows = dgv.SelectedRows.Cast<DataGridViewRow>()
+				.Where(r => !(r.Cells[0].Value is System.DBNull && r.Cells[1].Value is System.DBNull))
+				.OrderByDescending(r => r.Index).ToArray();
 			// A single selection goes through the same path as the Delete key, so it gets the same
 			// log entry and error box.
-			if (dgv.SelectedRows.Count == 1) {
-				DataGridViewRowCancelEventArgs a = new DataGridViewRowCancelEventArgs(dgv.SelectedRows[0]);
+			if (rows.Length == 1) {
+				DataGridViewRowCancelEventArgs a = new DataGridViewRowCancelEventArgs(rows[0]);
 				dgv_UserDeletingRow(sender, a);
 				// The row goes from the bound table; Mono's Rows.RemoveAt leaves the table as it was.
 				if (!a.Cancel)
 					dt.Rows.Remove(((DataRowView) a.Row.DataBoundItem).Row);
 			}
-			else if (dgv.SelectedRows.Count > 0) {
-				int selected = dgv.SelectedRows.Count;
+			else if (rows.Length > 0) {
+				int selected = rows.Length;
 				// Each row is removed from the grid only when its delete succeeded; failed rows
 				// stay visible and show up in the n/m count.
-				// From the last row up, as Mono's grid finds a row's data by its index.
-				foreach (DataGridViewRow row in dgv.SelectedRows.Cast<DataGridViewRow>().OrderByDescending(r => r.Index)) {
+				foreach (DataGridViewRow row in rows) {
 					if (remove(row)) {
 						dt.Rows.Remove(((DataRowView) row.DataBoundItem).Row);
 						++deleted;
@@ -209,6 +218,7 @@ namespace ElvoZo.View.TestRules
 				else
 					Session.Curr.Action("Skasowano {0}/{1} Reguł Testów", deleted, selected);
 			}
+			ElvoZo.Model.TestRule.Reload();
 		}
 
 		void btest_Click(object sender, EventArgs e)
@@ -228,7 +238,7 @@ namespace ElvoZo.View.TestRules
 							found = new Model.TestRule(
 							              	(int) rule.Cells[0].Value,
 							              	(string) rule.Cells[1].Value,
-							              	(string) rule.Cells[2].Value, new int?[] { null });
+							              	rule.Cells[2].Value as string, new int?[] { null });
 							break;
 						}
 					}
@@ -308,6 +318,7 @@ namespace ElvoZo.View.TestRules
 			// dgv
 			// 
 			dataGridViewCellStyle1.Font = new System.Drawing.Font("Microsoft Sans Serif", 10F);
+			this.dgv.AllowUserToAddRows = false;
 			this.dgv.AllowUserToDeleteRows = false;
 			this.dgv.AlternatingRowsDefaultCellStyle = dataGridViewCellStyle1;
 			this.dgv.AutoSizeColumnsMode = System.Windows.Forms.DataGridViewAutoSizeColumnsMode.Fill;
