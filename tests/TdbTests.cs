@@ -39,59 +39,65 @@ public class TdbTests {
         return Ui.Answer(() => Ui.Call(view, button + "_Click", null, EventArgs.Empty), answers).ToArray();
     }
 
+    /// <summary>
+    /// An item chosen in a combo cell's list, as a user does; returns the item the list opened at.
+    /// </summary>
+    static string Pick(DataGridView dgv, int column, int row, string item) {
+        dgv.CurrentCell = dgv[column, row];
+        dgv.BeginEdit(true);
+        var combo = (ComboBox)dgv.EditingControl;
+        string opened = combo.Text;
+        combo.SelectedIndex = combo.FindStringExact(item);
+        return opened;
+    }
+
     [Fact]
-    public void Grid_TakesEachTestsResultFaultValueAndComment() {
+    public void Grid_TakesEachTestsResultFaultValueAndComment_AsChosen() {
         Ui.Run(() => {
             var view = Show(810001);
             var dgv = Ui.Field<DataGridView>(view, "dgv");
-            var rows = Rows(view);
-            Assert.Equal(new[] { "Kontrola wizualna", "Szczelność", "Ciśnienie [bar]", "Prąd [A]" }, rows.Select(r => r.Cells[0].Value));
-            // Mono's combo cells keep the chosen text.
-            dgv[1, 0].Value = "OK";
-            dgv[1, 1].Value = "NOK";
-            dgv[2, 1].Value = "Głośna praca";
-            Assert.Equal(new int?[] { 0, 3 }, new[] { rows[0].Value, rows[1].Value });
-            Assert.Equal("Głośna praca", dgv[2, 1].FormattedValue);
+            Assert.Equal(new[] { "Kontrola wizualna", "Szczelność", "Ciśnienie [bar]", "Prąd [A]" }, Rows(view).Select(r => r.Cells[0].Value));
+            Ui.Field<TextBox>(view, "tproduct").Text = "CTM 25-160";
+            Pick(dgv, 1, 0, "OK");
+            Pick(dgv, 1, 1, "OK");
+            Pick(dgv, 2, 1, "Wyciek");
+            Pick(dgv, 1, 1, "NOK");
+            Pick(dgv, 2, 1, "Głośna praca");
             dgv.CurrentCell = dgv[1, 2];
             dgv.BeginEdit(true);
             var number = (NumericUpDown)dgv.EditingControl;
             Assert.Equal(new object[] { 2, 0m, 10m }, new object[] { number.DecimalPlaces, number.Minimum, number.Maximum });
             number.Value = 4.5m;
-            dgv.EndEdit();
             dgv.CurrentCell = dgv[1, 3];
             dgv.BeginEdit(true);
             ((IDataGridViewEditingControl)dgv.EditingControl).EditingControlFormattedValue = "20";
-            dgv.EndEdit();
-            Assert.Equal(new int?[] { 4500, 16000 }, new[] { rows[2].Value, rows[3].Value });
-            dgv[3, 1].Value = "kapie";
-            Assert.Equal("kapie", rows[1].Comment);
+            dgv.CurrentCell = dgv[3, 1];
+            dgv.BeginEdit(true);
+            dgv.EditingControl.Text = "kapie";
+            Assert.Empty(Click(view, "bsave"));
+            Assert.Equal(new object[] { "NOK", "Głośna praca" }, new[] { dgv[1, 1].FormattedValue, dgv[2, 1].FormattedValue });
+            Assert.Equal("CTM 25-160 0 {NULL,0,3,NULL,4500,16000} {NULL,NULL,kapie,NULL,NULL,NULL}",
+                         Run("concat_ws(' ', product, state, results, comments)", 810001, 1));
         });
     }
 
     [Fact]
-    public void Save_RefusesUnansweredTests_ThenStoresTheNextRun_WhichLoadsAgain() {
+    public void Save_RefusesUnansweredTests_AndALoadedRunIsCorrectedAndStoredAgain() {
         Ui.Run(() => {
-            var view = Show(810002);
-            Ui.Field<TextBox>(view, "tproduct").Text = "CTM 25-160";
+            var view = Show(810003);
             Assert.Contains("|Brak wyników 4 testów.", Click(view, "bsave").Single());
-            Assert.Equal(0, TDB.LastIter(810002));
-            var rows = Rows(view);
-            rows[0].Value = 0;
-            rows[1].Value = 3;
-            rows[1].Comment = "kapie";
-            rows[2].Value = 4500;
-            rows[3].Value = 1000;
-            Assert.Empty(Click(view, "bsave"));
-            Assert.Equal("CTM 25-160 0 {NULL,0,3,NULL,4500,1000} {NULL,NULL,kapie,NULL,NULL,NULL}",
-                         Run("concat_ws(' ', product, state, results, comments)", 810002, 1));
-            rows[1].Value = 0;
-            Assert.Empty(Click(view, "bsave"));
-            Assert.Equal(2, Run("state", 810002, 2));
+            Assert.Equal(0, TDB.LastIter(810003));
 
-            Assert.All(Rows(Show(810003)), r => Assert.Null(r.Value));
-            rows = Rows(Show(810002));
-            Assert.Equal(new int?[] { 0, 0, 4500, 1000 }, rows.Select(r => r.Value));
-            Assert.Equal("kapie", rows[1].Comment);
+            Server.Command("INSERT INTO tdb.\"TestDatabase\" (sn, nr, product, state, results, comments) "
+                           + "VALUES (810002, 1, 'CTM 25-160', 0, '{NULL,0,1,NULL,4500,1000}', '{NULL,NULL,kapie,NULL,NULL,NULL}');").ExecuteNonQuery();
+            view = Show(810002);
+            var dgv = Ui.Field<DataGridView>(view, "dgv");
+            Assert.Equal(new object[] { "OK", "NOK", "Wyciek", "4,5", "kapie" }, new[] { dgv[1, 0].Value, dgv[1, 1].Value, dgv[2, 1].Value, dgv[1, 2].Value, dgv[3, 1].Value });
+            Assert.Equal("OK", Pick(dgv, 1, 0, "OK"));
+            Assert.Equal("NOK", Pick(dgv, 1, 1, "OK"));
+            Assert.Empty(Click(view, "bsave"));
+            Assert.Equal("CTM 25-160 2 {NULL,0,0,NULL,4500,1000}", Run("concat_ws(' ', product, state, results)", 810002, 2));
+            Assert.Equal("OK", dgv[1, 1].Value);
         });
     }
 
@@ -104,6 +110,8 @@ public class TdbTests {
             Assert.Equal(new object[] { 2, 3 }, new[] { Run("state", 810004, 1), Run("state", 810004, 2) });
             Assert.StartsWith("Usuwanie testu|", Click(view, "bdelete", DialogResult.No).Single());
             Assert.Equal(2, TDB.LastIter(810004));
+            // A combo left open while the rows are loaded again.
+            Pick(Ui.Field<DataGridView>(view, "dgv"), 1, 0, "NOK");
             Click(view, "bdelete", DialogResult.Yes);
             Assert.Equal(1, TDB.LastIter(810004));
 

@@ -63,6 +63,7 @@ namespace ElvoZo.View.TDB {
             int n = TDB.TestDef.Rows.Count;
             dgv.Rows.Clear();
             dgv.Rows.AddRange(TestRow.Build(PSqlArrays.ParseInt(values, n), PSqlArrays.ParseString(comments, n)));
+            MapFaults(false);
         }
 
         private void nsn_ValueChanged(object sender, EventArgs e) {
@@ -70,23 +71,27 @@ namespace ElvoZo.View.TDB {
         }
 
         /// <summary>
-        /// Mono's combo cells show their value as it is and keep the chosen Name as their value:
-        /// an ID is shown as its Name, and a chosen Name is kept as its ID, which TestRow reads.
+        /// Mono's combo cells keep the chosen Name as their value and take no other item once they
+        /// hold an ID, so the grid holds Names: TestRow's IDs become Names when a run is shown, and
+        /// IDs again while TestRow reads the run that is saved.
         /// </summary>
-        private void dgv_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e) {
-            var cell = dgv[e.ColumnIndex, e.RowIndex] as DataGridViewComboBoxCell;
-            var fault = cell == null ? null : ((List<Faults.Fault>)cell.DataSource).FirstOrDefault(f => f.ID.Equals(e.Value));
-            if (fault != null) {
-                e.Value = fault.Name;
-                e.FormattingApplied = true;
+        private void MapFaults(bool toId) {
+            foreach (var cell in dgv.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.OfType<DataGridViewComboBoxCell>())) {
+                var fault = ((List<Faults.Fault>)cell.DataSource).FirstOrDefault(f => (toId ? (object)f.Name : f.ID).Equals(cell.Value));
+                if (fault != null) {
+                    cell.Value = toId ? (object)fault.ID : fault.Name;
+                }
             }
         }
 
-        private void dgv_CellValueChanged(object sender, DataGridViewCellEventArgs e) {
-            var cell = e.RowIndex < 0 ? null : dgv[e.ColumnIndex, e.RowIndex] as DataGridViewComboBoxCell;
-            var fault = cell == null ? null : ((List<Faults.Fault>)cell.DataSource).FirstOrDefault(f => f.Name.Equals(cell.Value));
-            if (fault != null) {
-                cell.Value = fault.ID;
+        /// <summary>
+        /// Mono's combo editor starts at the item last chosen in its list, not at the cell's own.
+        /// </summary>
+        private void dgv_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e) {
+            var combo = e.Control as ComboBox;
+            var name = dgv.CurrentCell.Value as string;
+            if (combo != null && name != null) {
+                combo.SelectedIndex = combo.FindStringExact(name);
             }
         }
 
@@ -103,6 +108,7 @@ namespace ElvoZo.View.TDB {
             var results = new int?[n];
             var comments = new string[n];
             bool passed = true;
+            MapFaults(true);
             for (int i = 0, j = 0; i < n; i++) {
                 if ((short)TDB.TestDef.Rows[i]["type"] == (short)TestType.Header) continue;
                 var row = (TestRow)dgv.Rows[j++];
@@ -110,6 +116,7 @@ namespace ElvoZo.View.TDB {
                 comments[i] = row.Comment;
                 if (row.Type == TestType.PassFail && row.Value != 0) passed = false;
             }
+            MapFaults(false);
             short nr = (short)(TDB.LastIter(sn) + 1);
             try {
                 var cmd = Server.Command("INSERT INTO tdb.\"TestDatabase\" (sn, nr, product, date, state, results, comments) "
@@ -272,8 +279,7 @@ namespace ElvoZo.View.TDB {
             this.dgv.Name = "dgv";
             this.dgv.RowHeadersVisible = false;
             this.dgv.TabIndex = 2;
-            this.dgv.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dgv_CellFormatting);
-            this.dgv.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgv_CellValueChanged);
+            this.dgv.EditingControlShowing += new System.Windows.Forms.DataGridViewEditingControlShowingEventHandler(this.dgv_EditingControlShowing);
             // 
             // ctest
             // 
