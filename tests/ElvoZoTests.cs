@@ -22,19 +22,11 @@ public class ElvoZoTests {
         Server.Command("INSERT INTO tdb.\"TestRules\" (pattern, description) VALUES ('^QL', 'Pompy QL');").ExecuteNonQuery();
     }
 
-    /// <summary>Text typed into a cell, which is then left, as a user does.</summary>
-    static void Type(DataGridView dgv, int column, int row, string text) {
-        dgv.CurrentCell = dgv[column, row];
-        dgv.BeginEdit(true);
-        dgv.EditingControl.Text = text;
-        dgv.EndEdit();
-    }
-
     /// <summary>A pattern typed into the grid's last row; returns the row's index.</summary>
     static int Add(Rules view, string pattern) {
         var dgv = Ui.Field<DataGridView>(view, "dgv");
         int row = dgv.Rows.Count - 1;
-        Type(dgv, 1, row, pattern);
+        Ui.Type(dgv, 1, row, pattern);
         return row;
     }
 
@@ -92,9 +84,9 @@ public class ElvoZoTests {
             Assert.Contains("^QL", listed.Select(r => r.Cells[1].Value));
             Assert.All(listed, r => Assert.True((int)r.Cells[0].Value > 100));
             int row = Add(view, "^QA");
-            Type(dgv, 2, row, "Pompy QA");
+            Ui.Type(dgv, 2, row, "Pompy QA");
             int second = Add(view, "^QB");
-            Type(dgv, 2, second, "Pompy QB");
+            Ui.Type(dgv, 2, second, "Pompy QB");
             Assert.Equal(1, Count("id = " + dgv[0, row].Value + " AND pattern = '^QA' AND description = 'Pompy QA'"));
             Assert.Equal(1, Count("id = " + dgv[0, second].Value + " AND pattern = '^QB' AND description = 'Pompy QB'"));
             Assert.Equal(second + 2, dgv.Rows.Count);
@@ -150,7 +142,7 @@ public class ElvoZoTests {
             dgv.ClearSelection();
             dgv.Rows[row].Selected = true;
             Assert.Contains("Do frazy \"QD 100\" pasuje reguła \"\"", test("QD 100"));
-            Type(dgv, 2, row, "Pompy QD");
+            Ui.Type(dgv, 2, row, "Pompy QD");
             dgv.ClearSelection();
             dgv.Rows[row].Selected = true;
             Assert.Contains("Do frazy \"QD 100\" pasuje reguła \"Pompy QD\"", test("QD 100"));
@@ -158,7 +150,7 @@ public class ElvoZoTests {
             Ui.Field<CheckBox>(view, "cselected").Checked = false;
             Assert.Contains("pasuje reguła \"Pompy odśrodkowe\" (wbudowana)", test("CTM 25"));
             Assert.Contains("pasuje reguła \"Pompy QD\"", test("QD 100"));
-            Type(dgv, 1, row, "^QF");
+            Ui.Type(dgv, 1, row, "^QF");
             Assert.Contains("Nie znaleziono", test("QD 100"));
             Assert.Contains("pasuje reguła \"Pompy QD\"", test("QF 1"));
             dgv.ClearSelection();
@@ -193,7 +185,7 @@ public class ElvoZoTests {
         Assert.Equal(new int?[] { 3, 4, null, null }, PSqlArrays.ParseInt(new short[] { 3, 4 }, 4));
         Assert.Equal(new int?[] { 1, 2, 3 }, PSqlArrays.ParseInt(new[] { 1, 2, 3 }, 2));
         Assert.Equal(new int?[] { 1, null, 3, null }, PSqlArrays.ParseInt("{1,x,3}", 4));
-        Assert.Null(PSqlArrays.ParseInt("{}", 2));
+        Assert.Equal(new int?[2], PSqlArrays.ParseInt("{}", 2));
         Assert.Equal(new int?[] { 1, 2, null }, PSqlArrays.ParseInt(new object[] { 1, "2", null }, 2));
         Assert.Null(PSqlArrays.ParseInt(5, 2));
         Assert.Equal(new[] { "a", null }, PSqlArrays.ParseString(new[] { "a" }, 2));

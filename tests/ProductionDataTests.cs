@@ -10,13 +10,13 @@ using PD = ElvoZo.View.ProductionData;
 /// Dane Produkcyjne: a day's production per hour and per product, its targets and the CSV export.
 /// </summary>
 public class ProductionDataTests {
-    static readonly DateTime Day = new DateTime(2020, 3, 2), Other = new DateTime(2020, 3, 3), Third = new DateTime(2020, 3, 4);
+    static readonly DateTime Day = new DateTime(2020, 3, 2), Other = new DateTime(2020, 3, 3), Third = new DateTime(2020, 3, 4), Fourth = new DateTime(2020, 3, 5);
 
     static ProductionDataTests() {
         Server.Command("DELETE FROM tdb.\"TestDatabase\" WHERE sn BETWEEN 800000 AND 800099;").ExecuteNonQuery();
         var cmd = Server.Command("DELETE FROM tdb.\"ProductionData\" WHERE prodday BETWEEN :first AND :last;");
         cmd.Parameters.AddWithValue("first", Day);
-        cmd.Parameters.AddWithValue("last", Third);
+        cmd.Parameters.AddWithValue("last", Fourth.AddDays(1));
         cmd.ExecuteNonQuery();
         Store(800001, 1, "CTM 25-160", Day.AddHours(6.2), 2);
         Store(800002, 1, "CTM 25-160", Day.AddHours(6.5), 0);
@@ -24,6 +24,7 @@ public class ProductionDataTests {
         Store(800003, 2, "T50", Day.AddHours(8.4), 2);
         Store(800004, 1, "T50", Day.AddHours(15.1), 2);
         Store(800005, 1, "T50", Third.AddHours(15.1), 2);
+        Store(800007, 1, "T50", Fourth.AddHours(10.2), 2);
     }
 
     static void Store(int sn, short nr, string product, DateTime date, int state) {
@@ -112,6 +113,31 @@ public class ProductionDataTests {
         });
     }
 
+    [Fact]
+    public void EveryTargetCleared_LoadsAsNoTargets_UntilOneIsTypedAgain() {
+        Ui.Run(() => {
+            object start = Row("start_time", null), end = Row("end_time", null), targets = Row("target::text", null);
+            var view = Show(Fourth);
+            var dgv = Ui.Field<DataGridView>(view, "dgvperiods");
+            int column = Ui.Field<DataGridViewColumn>(view, "ctarget").Index;
+            foreach (var hour in PD.Helper.Periods.Where(p => p.Target.HasValue).ToArray()) {
+                Ui.Type(dgv, column, PD.Helper.Periods.IndexOf(hour), "");
+            }
+            Assert.Equal("{}", Row("target::text", null));
+            Show(Fourth.AddDays(1));
+            Show(Fourth);
+            Assert.All(PD.Helper.Periods, p => Assert.Null(p.Target));
+            Ui.Type(dgv, column, PD.Helper.Periods.IndexOf(Hour(10)), "9");
+            Assert.Equal("10:00:00 {9}", Row("concat_ws(' ', start_time, target)", Fourth));
+
+            var cmd = Server.Command("UPDATE tdb.\"ProductionData\" SET start_time = :start, end_time = :end, target = :target::int[] WHERE prodday IS NULL;");
+            cmd.Parameters.AddWithValue("start", start);
+            cmd.Parameters.AddWithValue("end", end);
+            cmd.Parameters.AddWithValue("target", targets);
+            cmd.ExecuteNonQuery();
+        });
+    }
+
     static string Export(bool periods, bool headers, bool quotes, string separator) {
         var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
         var export = new PD.Export(PD.Helper.Periods.Count, PD.Helper.Products.Count);
@@ -138,6 +164,44 @@ public class ProductionDataTests {
             csv = Export(false, false, false, ",").Split('\n');
             Assert.StartsWith("02.03.2020,\"CTM 25-160\",", csv[0]);
             Assert.Equal("02.03.2020,\"T50\",2,2,", csv[1].TrimEnd());
+        });
+    }
+
+    /// <summary>Eksportuj clicked in the view, with the dialog that it opens handed to answer.</summary>
+    static PD.Export OpenExport(PD.Main view, Action<PD.Export> answer) {
+        PD.Export shown = null;
+        var timer = new Timer { Interval = 50 };
+        timer.Tick += (s, e) => {
+            var export = Application.OpenForms.OfType<PD.Export>().FirstOrDefault(f => f.Modal && f.Visible);
+            if (shown == null && export != null) {
+                shown = export;
+                answer(export);
+            }
+        };
+        timer.Start();
+        Ui.Call(view, "bexport_Click", null, EventArgs.Empty);
+        timer.Stop();
+        return shown;
+    }
+
+    [Fact]
+    public void ExportDialog_IsDisposedWhenCancelled_AndOnceItsSaveHasFinished() {
+        Ui.Run(() => {
+            var view = Show(Day);
+            Assert.True(OpenExport(view, e => e.DialogResult = DialogResult.Cancel).IsDisposed);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            var export = OpenExport(view, e => {
+                Ui.Field<RadioButton>(e, "rproducts").Checked = true;
+                Ui.Field<SaveFileDialog>(e, "save").FileName = path;
+                Ui.Answer(() => Ui.Call(e, "bsave_Click", null, EventArgs.Empty), DialogResult.OK);
+            });
+            Assert.False(export.IsDisposed);
+            for (int i = 0; i < 500 && !export.IsDisposed; i++) {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            Assert.True(export.IsDisposed);
+            Assert.StartsWith("02.03.2020;\"CTM 25-160\";", File.ReadAllText(path));
         });
     }
 

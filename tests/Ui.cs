@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -47,7 +48,8 @@ static class Ui {
         var captions = new List<string>();
         var timer = new System.Windows.Forms.Timer { Interval = interval };
         timer.Tick += (s, e) => {
-            foreach (Form f in Application.OpenForms) {
+            // The dialog opened last, on top of the others, first.
+            foreach (Form f in Application.OpenForms.Cast<Form>().Reverse()) {
                 if (f.Modal && f.Visible && f.DialogResult == DialogResult.None) {
                     var text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     captions.Add(f.Text + "|" + (text == null ? "" : text.GetValue(f)));
@@ -78,6 +80,14 @@ static class Ui {
         Field<ToolStripMenuItem>(main, item).PerformClick();
         Application.DoEvents();
         return (T)Field<Panel>(main, "pview").Controls[0];
+    }
+
+    /// <summary>Text typed into a grid's cell, which is then left, as a user does.</summary>
+    public static void Type(DataGridView dgv, int column, int row, string text) {
+        dgv.CurrentCell = dgv[column, row];
+        dgv.BeginEdit(true);
+        dgv.EditingControl.Text = text;
+        dgv.EndEdit();
     }
 
     public static T Field<T>(object o, string name) {

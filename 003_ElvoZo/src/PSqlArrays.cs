@@ -28,8 +28,8 @@ namespace ElvoZo {
                 }
             } else if (array is string) {
                 string s = array as string;
-                // The empty literal returns null rather than a padded list.
-                if (s == @"{}") return null;
+                // The empty literal holds no values: an all-null list of the requested length.
+                if (s == @"{}") return new int?[length];
                 // Strips the surrounding braces, so "{1,2}" becomes "1,2" before splitting.
                 s = s.Substring(1, s.Length - 2);
                 array = s.Split(',');

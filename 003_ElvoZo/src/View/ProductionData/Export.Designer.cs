@@ -83,6 +83,7 @@ namespace ElvoZo.View.ProductionData {
             this.bg.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bg_DoWork);
             this.bg.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(this.bg_ProgressChanged);
             this.bg.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bg_RunWorkerCompleted);
+            this.bg.RunWorkerCompleted += (s, e) => this.Dispose();
             // 
             // label2
             // 

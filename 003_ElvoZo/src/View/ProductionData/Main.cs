@@ -67,8 +67,11 @@ namespace ElvoZo.View.ProductionData {
 
         private void bexport_Click(object sender, EventArgs e) {
             var export = new Export(Helper.Periods.Count, Helper.Products.Count);
+            // The dialog disposes itself once its save has finished; a cancelled one goes at once.
             if (export.ShowDialog(this) == DialogResult.OK) {
                 export.Save((export.Mode == 1 ? Helper.Periods : Helper.Products).ToArray());
+            } else {
+                export.Dispose();
             }
         }
 
