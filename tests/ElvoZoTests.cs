@@ -145,6 +145,7 @@ public class ElvoZoTests {
             Ui.Type(dgv, 2, row, "Pompy QD");
             dgv.ClearSelection();
             dgv.Rows[row].Selected = true;
+            dgv.Rows[row + 1].Selected = true;
             Assert.Contains("Do frazy \"QD 100\" pasuje reguła \"Pompy QD\"", test("QD 100"));
             Assert.Contains("Nie znaleziono reguły pasującej do frazy \"CTM 25\"", test("CTM 25"));
             Ui.Field<CheckBox>(view, "cselected").Checked = false;

@@ -225,14 +225,15 @@ namespace ElvoZo.View.TestRules
 		{
 			Model.TestRule found = null;
 			// Selected mode tests rows in selection order and stops at the first match. Patterns
-			// that no longer compile are skipped. Otherwise the model's Find searches all rules.
+			// that no longer compile, and the empty row, are skipped. Otherwise the model's Find
+			// searches all rules.
 			if (cselected.Checked)
 			{
 				Regex r;
 				foreach (DataGridViewRow rule in dgv.SelectedRows)
 				{
 					try {
-						r = new Regex( (string) rule.Cells[1].Value );
+						r = new Regex( rule.Cells[1].Value as string );
 						if (r.IsMatch(tproduct.Text))
 						{
 							found = new Model.TestRule(
