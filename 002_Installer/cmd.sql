@@ -6,7 +6,6 @@ CREATE TABLE tdb."Faults" (id int PRIMARY KEY, name text);
 CREATE TABLE tdb."TestDatabase" (sn int, nr smallint, product text, date timestamp, state int, results int[], comments text[], PRIMARY KEY (sn, nr));
 CREATE TABLE tdb."ProductionData" (prodday date UNIQUE, start_time time, end_time time, period interval, target int[], updated timestamp);
 CREATE FUNCTION elvozo() RETURNS text AS $$ SELECT '1.7.0.0'::text $$ LANGUAGE sql;
-ALTER DATABASE talmelia SET datestyle TO 'ISO, DMY';
 INSERT INTO tdb."TestRules" (id, pattern, description, required) VALUES (1, '^CT', 'Pompy odśrodkowe', '{NULL}'), (2, '^T', 'Pompy membranowe', '{NULL}'), (3, '^(D|P)', 'Tłumiki pulsacji', '{NULL}');
 INSERT INTO tdb."TestDefinition" (id, name, type, extra) VALUES (1, 'Kontrola', 0, '{}'), (2, 'Kontrola wizualna', 1, '{0}'), (3, 'Szczelność', 1, '{0}'), (4, 'Pomiary', 0, '{}'), (5, 'Ciśnienie [bar]', 2, '{0,0,10,0,2}'), (6, 'Prąd [A]', 2, '{0,5,16,0}');
 INSERT INTO tdb."Faults" (id, name) VALUES (1, 'Wyciek'), (2, 'Uszkodzona obudowa'), (3, 'Głośna praca'), (4, 'Brak wydajności');

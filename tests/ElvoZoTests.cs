@@ -54,6 +54,25 @@ public class ElvoZoTests {
     }
 
     [Fact]
+    public void FirstStart_WithAnOlderConfigWithoutLabelHeaderMode_OpensTheWindow() {
+        var here = AppDomain.CurrentDomain.BaseDirectory;
+        var dir = Path.Combine(Path.GetTempPath(), "elvozo-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        foreach (var f in Directory.GetFiles(here, "*.dll").Concat(new[] { Path.Combine(here, "ElvoZo.exe") })) File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+        File.WriteAllLines(Path.Combine(dir, "ElvoZo.exe.config"), File.ReadAllLines(Path.Combine(here, "ElvoZo.exe.config")).Where(l => !l.Contains("LabelHeaderMode")));
+        var si = new System.Diagnostics.ProcessStartInfo("mono", "ElvoZo.exe") { UseShellExecute = false, WorkingDirectory = dir };
+        // New user settings, so the start takes the older config over.
+        si.EnvironmentVariables["XDG_DATA_HOME"] = dir;
+        var p = System.Diagnostics.Process.Start(si);
+        try {
+            Assert.False(p.WaitForExit(8000));
+            Assert.Contains("Upgrade from", File.ReadAllText(Path.Combine(dir, "elvozo.log")));
+        } finally {
+            if (!p.HasExited) p.Kill();
+        }
+    }
+
+    [Fact]
     public void ViewInItsOwnWindow_MarksItsItemUntilClosed_AndKeepsItsPlace() {
         Ui.Run(() => {
             Ui.Open<Rules>("mtestrules");
@@ -148,6 +167,15 @@ public class ElvoZoTests {
             dgv.Rows[row + 1].Selected = true;
             Assert.Contains("Do frazy \"QD 100\" pasuje reguła \"Pompy QD\"", test("QD 100"));
             Assert.Contains("Nie znaleziono reguły pasującej do frazy \"CTM 25\"", test("CTM 25"));
+            // A rule whose INSERT failed is passed over; an edit then saves it.
+            Server.Command("ALTER TABLE tdb.\"TestRules\" RENAME TO \"Rules\";").ExecuteNonQuery();
+            int unsaved = 0;
+            Assert.Contains("Nieznany błąd dodawania Reguły Testów|", Ui.Answer(() => unsaved = Add(view, "^QG")).Single());
+            Server.Command("ALTER TABLE tdb.\"Rules\" RENAME TO \"TestRules\";").ExecuteNonQuery();
+            dgv.ClearSelection();
+            dgv.Rows[unsaved].Selected = true;
+            Assert.Contains("Nie znaleziono", test("QG 1"));
+            Ui.Type(dgv, 2, unsaved, "Pompy QG");
             Ui.Field<CheckBox>(view, "cselected").Checked = false;
             Assert.Contains("pasuje reguła \"Pompy odśrodkowe\" (wbudowana)", test("CTM 25"));
             Assert.Contains("pasuje reguła \"Pompy QD\"", test("QD 100"));
@@ -155,7 +183,7 @@ public class ElvoZoTests {
             Assert.Contains("Nie znaleziono", test("QD 100"));
             Assert.Contains("pasuje reguła \"Pompy QD\"", test("QF 1"));
             dgv.ClearSelection();
-            dgv.Rows[row].Selected = true;
+            dgv.Rows[row].Selected = dgv.Rows[unsaved].Selected = true;
             Ui.Call(view, "bdelete_Click", null, EventArgs.Empty);
             Assert.Contains("Nie znaleziono", test("QF 1"));
             Ui.Field<CheckBox>(view, "cselected").Checked = true;

@@ -96,7 +96,6 @@ public class PartsTests {
         var cwd = Environment.CurrentDirectory;
         Environment.CurrentDirectory = dir;
         Updater.Logger.logger = null;
-        typeof(Updater.PGCmd).GetField("appv", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         try {
             Ui.Run(() => {
                 var u = new Updater.Updater();
@@ -113,8 +112,12 @@ public class PartsTests {
     [Fact]
     public void Updater_UpdatesAnOlderDatabaseWithoutAsking() {
         var dir = TempDir("script", "clean");
+        // Each file prints more than a pipe holds; psql is stopped after a while if it isn't read.
+        File.AppendAllText(Path.Combine(dir, "script"), "SELECT repeat('x', 100000);\n");
+        File.AppendAllText(Path.Combine(dir, "clean"), "SELECT repeat('y', 100000);\n");
         SetVersion("1.6.0.0");
-        Assert.Empty(Update(dir, DialogResult.No));
+        using (new System.Threading.Timer(_ => { foreach (var p in Process.GetProcesses().Where(q => q.ProcessName.EndsWith("psql"))) p.Kill(); }, null, 20000, -1))
+            Assert.Empty(Update(dir, DialogResult.No));
         Assert.Equal("1.7.0.0", ElvoZo.Server.Command("SELECT elvozo();").ExecuteScalar());
         var dump = Directory.GetFiles(dir, "*.dump").Single();
         Assert.Contains("CREATE TABLE tdb.\"TestRules\"", File.ReadAllText(dump));
@@ -123,6 +126,7 @@ public class PartsTests {
         Assert.Contains("Utworzono kopie zapasową (" + Path.GetFileName(dump) + ")", log);
         Assert.Contains("Pomyślnie zaktualizowano", log);
         Assert.Contains("Zakończono", log);
+        Assert.Contains(new string('y', 100000), log);
     }
 
     [Fact]

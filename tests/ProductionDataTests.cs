@@ -13,6 +13,8 @@ public class ProductionDataTests {
     static readonly DateTime Day = new DateTime(2020, 3, 2), Other = new DateTime(2020, 3, 3), Third = new DateTime(2020, 3, 4), Fourth = new DateTime(2020, 3, 5);
 
     static ProductionDataTests() {
+        // A server that reads a date written as text month first; the view sends its days as dates.
+        Server.Command("SET datestyle TO 'ISO, MDY';").ExecuteNonQuery();
         Server.Command("DELETE FROM tdb.\"TestDatabase\" WHERE sn BETWEEN 800000 AND 800099;").ExecuteNonQuery();
         var cmd = Server.Command("DELETE FROM tdb.\"ProductionData\" WHERE prodday BETWEEN :first AND :last;");
         cmd.Parameters.AddWithValue("first", Day);

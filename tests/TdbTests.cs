@@ -147,6 +147,8 @@ public class TdbTests {
             Assert.True(LabelPrinter.LoadSetting("Header", "7,5", null));
             Assert.Equal(new PointF(7.5f, y), Settings.Default.HeaderPosition);
             Assert.False(LabelPrinter.LoadSetting("Header", "x", null));
+            Assert.True(LabelPrinter.LoadSetting("Header", "x", y.ToString()));
+            Assert.Equal(new PointF(7.5f, y), Settings.Default.HeaderPosition);
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
             new LabelPrinter("CTM 25-160", "810007").DebugPrint(file);
             using (var picture = new Bitmap(file)) Assert.Equal(new Size(10000, 2000), picture.Size);

@@ -172,16 +172,16 @@ namespace Updater
 				PGVersion = pvs[2].Trim();
 			}
 			
-			return p.ExitCode == 0;
+			var ok = p.ExitCode == 0;
+			p.Close();
+			return ok;
 		}
 		
 		static Version appv = null;
 		public static Version GetDBVersion(string user, string pass)
 		{
-			// Only a successful read is cached, so a failed lookup is tried again on the next
-			// call.
-			if(appv != null) return appv;
-			
+			// Each call reads the version anew, so it is current after an update; a failed lookup
+			// returns the last version read.
 			var p = PSql(user, pass, string.Format("-c \"select elvozo();\""));
 			var data = p.StandardOutput.ReadToEnd();
 			
@@ -204,6 +204,7 @@ namespace Updater
 				// Throws unless the text has the form major.minor with up to four parts.
 				appv = new Version(pvs[2].Trim());
 			}
+			p.Close();
 			
 			return appv;
 		}
@@ -255,7 +256,7 @@ namespace Updater
 				Close();
 				return;
 			}
-			logger.Log(string.Format("Pomyślnie Zalogowano jako {0} ({1} @ {2}:{3})", l.UserName, PGCmd.DB, PGCmd.Host, PGCmd.Port));
+			logger.Log("Pomyślnie Zalogowano jako {0} ({1} @ {2}:{3})", l.UserName, PGCmd.DB, PGCmd.Host, PGCmd.Port);
 			
 			// Przypisanie danych użytkownika
 			
@@ -315,6 +316,7 @@ namespace Updater
 				logger.Log("Utworzono kopie zapasową ("+dump+")");
 			} else {
 				logger.Log("Nie udało się utworzyć kopi zapasowej :(");
+				p.Close();
 				return;
 			}
 			p.Close();
@@ -323,8 +325,10 @@ namespace Updater
 			
 			logger.Log("Aktualizowanie struktury...");
 			// script and clean are paths relative to the working directory; cleanup runs only
-			// after the script succeeded.
+			// after the script succeeded. Their output is read before the wait, as psql stops once
+			// the pipe is full.
 			p = PGCmd.PSql(user, pass, string.Format("--host {0} --port {1} -d {2} -f script", PGCmd.Host, PGCmd.Port, PGCmd.DB));
+			p.StandardOutput.ReadToEnd();
 			p.WaitForExit();
 			var code = p.ExitCode;
 			if(code == 0) {
@@ -332,17 +336,18 @@ namespace Updater
 				p.Close();
 				logger.Log("Sprzątanie...");
 				p = PGCmd.PSql(user, pass, string.Format("--host {0} --port {1} -d {2} -f clean", PGCmd.Host, PGCmd.Port, PGCmd.DB));
+				var output = p.StandardOutput.ReadToEnd();
 				p.WaitForExit();
 				
 				if(p.ExitCode == 0) {
 					logger.Log("Zakończono");
-					var output = p.StandardOutput.ReadToEnd();
-					logger.Log(output);
+					logger.Log("{0}", output);
 				} else {
 					logger.Log("Należy ręcznie wykoać sprzątanie");
 				}
 			} else {
 				logger.Log("Nie udało się zaktualizować bazy :(");
+				p.Close();
 				return;
 			}
 			p.Close();

@@ -79,6 +79,7 @@ namespace Installer
                 // loop.
                 StopDotts();
                 if (conn != null) conn.Close();
+                if (commands != null) commands.Close();
             }
 
             Console.WriteLine("Zamykanie...");

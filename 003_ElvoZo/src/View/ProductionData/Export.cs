@@ -91,6 +91,10 @@ namespace ElvoZo.View.ProductionData {
                 sw = new StreamWriter(FileName, false, System.Text.Encoding.UTF8);
                 if (addheaders) sw.WriteLine(headers, firstcol);
                 foreach (ProdData pd in pdarr) {
+                    if (bg.CancellationPending) {
+                        e.Cancel = true;
+                        return;
+                    }
                     curr = pd;
                     sw.WriteLine(format, day, Format(pd.Parameter), pd.Passed, pd.Count, pd.Target);
                     // Progress is the share of rows already written, so the first row reports 0
@@ -117,11 +121,13 @@ namespace ElvoZo.View.ProductionData {
         }
 
         private void bg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            if (e.Result is int) {
+            if (e.Cancelled) {
+                Session.Curr.Action("Przerwano zapisywanie do pliku {0}", FileName);
+            } else if (e.Result is int) {
                 Session.Curr.Action("Pomyślnie zapisano {0} rekordów w {1}", e.Result, FileName);
             } else {
                 string msg = e.Result is string ? e.Result as string : "Nieznany błąd podczas Exportowania";
-                Session.Curr.Action("Nie udalo się zapisać do pliku " + FileName);
+                Session.Curr.Action("Nie udalo się zapisać do pliku {0}", FileName);
                 MessageBox.Show(msg, "Błąd podczas exportu", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }

@@ -81,7 +81,7 @@ namespace ElvoZo.View.ProductionData {
                         cmd = Server.Command("INSERT INTO tdb.\"ProductionData\" (prodday, start_time, end_time, period, target) " +
                                              "SELECT :day::date, start_time, end_time, period, target FROM tdb.\"ProductionData\" " +
                                              "WHERE prodday IS NULL;");
-                        cmd.Parameters.AddWithValue("day", day.Value.ToShortDateString());
+                        cmd.Parameters.AddWithValue("day", day.Value);
                         return cmd.ExecuteNonQuery() > 0;
                     } else return false;
                 }

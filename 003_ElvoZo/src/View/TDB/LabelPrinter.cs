@@ -106,7 +106,7 @@ namespace ElvoZo.View.TDB
             {
                 // The UI shows "Brak" in place of "None", so it is mapped back here. Values that
                 // match no mode, compared without case, leave the mode and settings untouched.
-                string mode = value.Replace("Brak", "None");
+                string mode = (value ?? "").Replace("Brak", "None");
                 foreach (string m in modes)
                     if (String.Compare(m, mode, true) == 0)
                     {
@@ -173,14 +173,14 @@ namespace ElvoZo.View.TDB
             bool loaded = false;
             string setting = String.Format("{0}Position", name);
 
-            if (settings[setting] == null) return false;
+            if (settings.Properties[setting] == null) return false;
 
-            float x, y;
+            float x, y, v;
             x = ((PointF)settings[setting]).X;
             y = ((PointF)settings[setting]).Y;
 
-            if (arg1 != null && float.TryParse(arg1, out x)) loaded = true;
-            if (arg2 != null && float.TryParse(arg2, out y)) loaded = true;
+            if (arg1 != null && float.TryParse(arg1, out v)) { x = v; loaded = true; }
+            if (arg2 != null && float.TryParse(arg2, out v)) { y = v; loaded = true; }
 
             if (loaded)
                 settings[setting] = new PointF(x, y);
@@ -245,7 +245,11 @@ namespace ElvoZo.View.TDB
                 if (size.Width < rect.Width)
                     fits = true;
                 else
-                    f = new Font(font.FontFamily, f.SizeInPoints - 2, font.Style);
+                {
+                    Font smaller = new Font(font.FontFamily, f.SizeInPoints - 2, font.Style);
+                    if (f != font) f.Dispose();
+                    f = smaller;
+                }
             }
             
             // Descent correction for different font sizes
@@ -265,6 +269,7 @@ namespace ElvoZo.View.TDB
             RectangleF rf = new RectangleF((float)(rect.X + cdx), (float)(rect.Y - cdt), rect.Width, rect.Height);
             
             g.DrawString(text, f, brush, rf, Format);
+            if (f != font) f.Dispose();
         }
 
         /*
@@ -273,14 +278,17 @@ namespace ElvoZo.View.TDB
 
         public void DebugPrint(string filename)
         {
-            // The debug drawing uses PageScale 10 with pixel units, so millimetre rects map to 10
-            // px per unit. The bitmap covers a 1000 by 200 area.
+            // The debug drawing uses PageScale 10 with millimetre units, as the print does, so the
+            // fields and their text line up at ten times their size.
             Bitmap bmp = new Bitmap(10000, 2000);
             Graphics g = Graphics.FromImage(bmp);
             g.PageScale = 10f;
+            g.PageUnit = GraphicsUnit.Millimeter;
             DebugBackground(g);
             PrintLabelElements(g);
             bmp.Save(filename);
+            g.Dispose();
+            bmp.Dispose();
         }
 
         private void DebugBackground(Graphics g)

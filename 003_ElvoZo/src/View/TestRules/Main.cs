@@ -225,8 +225,8 @@ namespace ElvoZo.View.TestRules
 		{
 			Model.TestRule found = null;
 			// Selected mode tests rows in selection order and stops at the first match. Patterns
-			// that no longer compile, and the empty row, are skipped. Otherwise the model's Find
-			// searches all rules.
+			// that no longer compile, the empty row and a rule that could not be saved are skipped.
+			// Otherwise the model's Find searches all rules.
 			if (cselected.Checked)
 			{
 				Regex r;
@@ -244,6 +244,9 @@ namespace ElvoZo.View.TestRules
 						}
 					}
 					catch (System.ArgumentException) {
+						;
+					}
+					catch (System.InvalidCastException) {
 						;
 					}
 				}
