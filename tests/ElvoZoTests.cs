@@ -56,9 +56,7 @@ public class ElvoZoTests {
     [Fact]
     public void FirstStart_WithAnOlderConfigWithoutLabelHeaderMode_OpensTheWindow() {
         var here = AppDomain.CurrentDomain.BaseDirectory;
-        var dir = Path.Combine(Path.GetTempPath(), "elvozo-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        foreach (var f in Directory.GetFiles(here, "*.dll").Concat(new[] { Path.Combine(here, "ElvoZo.exe") })) File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+        var dir = PartsTests.TempDir(Directory.GetFiles(here, "*.dll").Select(Path.GetFileName).Concat(new[] { "ElvoZo.exe" }).ToArray());
         File.WriteAllLines(Path.Combine(dir, "ElvoZo.exe.config"), File.ReadAllLines(Path.Combine(here, "ElvoZo.exe.config")).Where(l => !l.Contains("LabelHeaderMode")));
         var si = new System.Diagnostics.ProcessStartInfo("mono", "ElvoZo.exe") { UseShellExecute = false, WorkingDirectory = dir };
         // New user settings, so the start takes the older config over.

@@ -12,7 +12,7 @@ using Xunit;
 public class PartsTests {
     static string Here = AppDomain.CurrentDomain.BaseDirectory;
 
-    static string TempDir(params string[] files) {
+    internal static string TempDir(params string[] files) {
         var dir = Path.Combine(Path.GetTempPath(), "elvozo-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         foreach (var f in files) File.Copy(Path.Combine(Here, f), Path.Combine(dir, f));
